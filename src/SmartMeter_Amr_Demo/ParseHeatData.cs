@@ -77,13 +77,13 @@ namespace SmartMeter_Amr_Demo
         public long GetDateTime(byte[] bytes)
         {
             long dateTime = 0;
-            // Appends the seven bytes at indexes 50 to 56 as two decimal places each, using the
-            // byte's plain value, so 0x20 adds 32 rather than 20.
+            // Appends the seven BCD bytes at indexes 50 to 56 as two decimal places each, so
+            // 0x20 adds 20.
             for (int i = 50; i < 57; i++)
             {
-                int tempDataTime = bytes[i] & 0xff;
+                int tempDataTime = ByteToBCD(bytes[i]);
                 dateTime *= 100;
-                dateTime += Convert.ToInt32(Convert.ToByte(tempDataTime));
+                dateTime += tempDataTime;
             }
             return dateTime;
         }
