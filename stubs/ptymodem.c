@@ -36,7 +36,6 @@ int ioctl(int fd, unsigned long request, ...)
             modem_lines = *lines;
             return 0;
         }
-        errno = ENOTTY;
     }
     return result;
 }

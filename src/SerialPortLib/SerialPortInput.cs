@@ -66,7 +66,7 @@ namespace SerialPortLib
         public void Disconnect()
         {
             connected = false;
-            if (readerThread != null && readerThread != Thread.CurrentThread)
+            if (readerThread != null)
             {
                 readerThread.Join();
             }

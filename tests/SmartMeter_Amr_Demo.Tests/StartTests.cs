@@ -68,11 +68,9 @@ namespace SmartMeter_Amr_Demo.Tests
 
                     byte[] heat = ParseData.HexStrToBytes(ParserTests.HeatFrame);
                     meter.Write(heat, 0, heat.Length);
-                    meter.Flush();
                     WaitFor(output, "{\"meter\":\"12345678\", \"category\":\"20\", \"result\":\"0\", \"data1\":\"12.34\"");
                     byte[] water = ParseData.HexStrToBytes(ParserTests.WaterFrame);
                     meter.Write(water, 0, water.Length);
-                    meter.Flush();
                     WaitFor(output, "{\"meter\":\"87654321\", \"category\":\"10\", \"result\":\"0\", \"data1\":\"1234.5\"");
                 }
                 process.StandardInput.Close();
