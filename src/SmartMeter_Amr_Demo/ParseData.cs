@@ -46,9 +46,9 @@ namespace SmartMeter_Amr_Demo
             for (int i = 4; i < 8; i++)
             {
                 int data = bytes[i] & 0xFF;
-                // A high nibble above 9 is not a decimal digit, so the whole number is rejected
-                // with null.
-                if(data >= 0xA0)
+                // A nibble above 9 is not a decimal digit, so the whole number is rejected with
+                // null.
+                if(data >= 0xA0 || (data & 0x0F) > 9)
                 {
                     return null;
                 }
@@ -61,13 +61,14 @@ namespace SmartMeter_Amr_Demo
         }
 
         /// <summary>
-        /// Hex text of the frame up to the first 0x16 byte, with "16" appended as the terminator.
+        /// Hex text of the frame up to the first 0x16 byte or its end, with "16" appended as the
+        /// terminator.
         /// </summary>
         public string GetUUID(byte[] bytes)
         {
             int i = 0;
             StringBuilder builder = new StringBuilder();
-            while (bytes[i] != 0x16)
+            while (i < bytes.Length && bytes[i] != 0x16)
             {
                 int data = bytes[i] & 0xFF;
                 string hex = Convert.ToString(data, 16);
@@ -89,7 +90,7 @@ namespace SmartMeter_Amr_Demo
         /// </summary>
         public int CheckData(byte[] bytes)
         {
-            if (bytes[0] == 0x68 && bytes[1] == 0x99 && bytes[2] == 0x99 && bytes[3] == 0x68)
+            if (bytes.Length > 3 && bytes[0] == 0x68 && bytes[1] == 0x99 && bytes[2] == 0x99 && bytes[3] == 0x68)
             {
                 return 2;
             }
@@ -104,7 +105,7 @@ namespace SmartMeter_Amr_Demo
                 if ((bytes[12 + a] == 0x1F &&
                     bytes[13 + a] == 0x90 &&
                     bytes[14 + a] == 0x00) ||
-                    bytes[16 + a] == 0x16)
+                    (bytes.Length > 16 + a && bytes[16 + a] == 0x16))
                 {
                     // Shift right one place and prepend 0xFE. The array keeps its length, so the
                     // last byte is lost.
@@ -119,7 +120,7 @@ namespace SmartMeter_Amr_Demo
                     return 3;
                 }
             }
-            else
+            else if (bytes.Length > 3)
             {
                 // A frame starting directly with 0x68 gets two 0xFE bytes prepended, and its last
                 // two bytes are lost.
@@ -150,7 +151,7 @@ namespace SmartMeter_Amr_Demo
         {
             try
             {
-                float i = 0;
+                double i = 0;
                 // start is exclusive, end is inclusive, and the byte at end is most significant.
                 // With start 15, end 19, bytes 16 to 19 = 34 12 00 00 and pow 2, the result is
                 // 12.34.
@@ -172,7 +173,7 @@ namespace SmartMeter_Amr_Demo
         {
             try
             {
-                    float i = 0;
+                    double i = 0;
                     // Same range rules as GetDataFromBCD, but each byte's binary value is weighted
                     // by 100.
                     for (int j = end; j > start; j--)

@@ -30,14 +30,14 @@ namespace SmartMeter_Amr_Demo
         {
             // Tested first and needs only four bytes, so a short search reply is recognised before
             // any index up to 60 is read.
-            if (bytes[0] == 0x68 && bytes[1] == 0x99 && bytes[2] == 0x99 && bytes[3] == 0x68)
+            if (bytes.Length > 3 && bytes[0] == 0x68 && bytes[1] == 0x99 && bytes[2] == 0x99 && bytes[3] == 0x68)
             {
                 //寻表回复报文
                 return 2;
             }
             // A data frame must be at least 61 bytes: two 0xFE lead bytes, 0x68 at index 2 and the
             // end byte 0x16 at index 60.
-            if (bytes[0] == 0xFE && bytes[1]== 0xFE && bytes[2] == 0x68 && bytes[60] == 0x16)
+            if (bytes.Length > 60 && bytes[0] == 0xFE && bytes[1]== 0xFE && bytes[2] == 0x68 && bytes[60] == 0x16)
             {
                 int sumCheck = 0;
                 // Sums indexes 2 to 58; only the low byte is compared with index 59, so a sum of

@@ -23,11 +23,11 @@ namespace SmartMeter_Amr_Demo
 
         public new int CheckData(byte[] bytes)
         {
-            if (bytes[0] == 0x68 && bytes[1] == 0x99 && bytes[2] == 0x99 && bytes[3] == 0x68)
+            if (bytes.Length > 3 && bytes[0] == 0x68 && bytes[1] == 0x99 && bytes[2] == 0x99 && bytes[3] == 0x68)
             {
                 return 2;
             }
-            else if (bytes[0] == 0xFE && bytes[1] == 0xFE && bytes[2] == 0x68 && bytes[36] == 0x16)
+            else if (bytes.Length > 36 && bytes[0] == 0xFE && bytes[1] == 0xFE && bytes[2] == 0x68 && bytes[36] == 0x16)
             {
                 // Byte 35 must equal the low byte of the sum of bytes 2 to 34. The frame needs at
                 // least 37 bytes.

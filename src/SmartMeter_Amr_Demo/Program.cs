@@ -57,33 +57,26 @@ namespace SmartMeter_Amr_Demo
             Console.WriteLine(ParseData.BytesToHexStr(args.Data));
             // CheckData may rewrite the frame in place, so it works on a copy.
             byte[] bytes = (byte[])args.Data.Clone();
-            try
+            int result = ParseData.GetInstance().CheckData(bytes);
+            IParseData parser = null;
+            if (result >= 0x10 && result <= 0x19)
             {
-                int result = ParseData.GetInstance().CheckData(bytes);
-                IParseData parser = null;
-                if (result >= 0x10 && result <= 0x19)
-                {
-                    parser = ParseWaterData.GetInstance();
-                }
-                else if (result >= 0x20 && result <= 0x29)
-                {
-                    parser = ParseHeatData.GetInstance();
-                }
-                if (parser != null)
-                {
-                    result = parser.CheckData(bytes);
-                    if (result == 0)
-                    {
-                        Console.WriteLine(parser.GetJSON(bytes, null));
-                        return;
-                    }
-                }
-                Console.WriteLine(result);
+                parser = ParseWaterData.GetInstance();
             }
-            catch (IndexOutOfRangeException)
+            else if (result >= 0x20 && result <= 0x29)
             {
-                Console.WriteLine(string.Format("Frame too short: {0} bytes", bytes.Length));
+                parser = ParseHeatData.GetInstance();
             }
+            if (parser != null)
+            {
+                result = parser.CheckData(bytes);
+                if (result == 0)
+                {
+                    Console.WriteLine(parser.GetJSON(bytes, null));
+                    return;
+                }
+            }
+            Console.WriteLine(result);
         }
     }
 }

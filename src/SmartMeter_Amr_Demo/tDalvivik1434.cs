@@ -26,9 +26,7 @@ namespace SmartMeter_Amr_Demo
                 if (_Checked != value)
                 {
                     _Checked = value;
-                    // The name sent with the event is the backing field's name with its
-                    // underscore, not the property name, so a listener must match on "_Checked".
-                    this.NotifyPropertyChanged("_Checked");
+                    this.NotifyPropertyChanged("Checked");
                 }
              }
             get {return _Checked ; }
@@ -41,7 +39,7 @@ namespace SmartMeter_Amr_Demo
                 if (_Addr != value)
                 {
                     _Addr = value;
-                    this.NotifyPropertyChanged("_Addr");
+                    this.NotifyPropertyChanged("Addr");
                 } }
             get { return _Addr; }
         }
@@ -53,7 +51,7 @@ namespace SmartMeter_Amr_Demo
                 if (_ID != value)
                 {
                     _ID = value;
-                    this.NotifyPropertyChanged("_ID");
+                    this.NotifyPropertyChanged("ID");
                 }
             }
             get { return _ID; }
@@ -65,7 +63,7 @@ namespace SmartMeter_Amr_Demo
                 if (_Baud != value)
                 {
                     _Baud = value;
-                    this.NotifyPropertyChanged("_Baud");
+                    this.NotifyPropertyChanged("Baud");
                 } }
             get { return _Baud; }
         }
@@ -77,7 +75,7 @@ namespace SmartMeter_Amr_Demo
                 if (_Man != value)
                 {
                     _Man = value;
-                    this.NotifyPropertyChanged("_Man");
+                    this.NotifyPropertyChanged("Man");
                 }
             }
             get { return _Man; }
@@ -90,7 +88,7 @@ namespace SmartMeter_Amr_Demo
                 if (_Version != value)
                 {
                     _Version = value;
-                    this.NotifyPropertyChanged("_Version");
+                    this.NotifyPropertyChanged("Version");
                 }
             }
             get { return _Version; }
@@ -103,7 +101,7 @@ namespace SmartMeter_Amr_Demo
                 if (_Medium != value)
                 {
                     _Medium = value;
-                    this.NotifyPropertyChanged("_Medium");
+                    this.NotifyPropertyChanged("Medium");
                 }
             }
             get { return _Medium; }

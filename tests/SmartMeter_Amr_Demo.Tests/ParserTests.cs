@@ -16,6 +16,8 @@ namespace SmartMeter_Amr_Demo.Tests
             Assert.Equal(0, parser.CheckData(bytes));
             Assert.Equal(json, parser.GetJSON(bytes, null));
             Assert.Equal(2, parser.CheckData(SearchReply));
+            Assert.Equal(1, parser.CheckData(ParseData.HexStrToBytes(frame.Substring(0, 60))));
+            Assert.Equal(1, parser.CheckData(ParseData.HexStrToBytes("6899")));
             bytes[checksumIndex]++;
             Assert.Equal(1, parser.CheckData(bytes));
         }
@@ -45,6 +47,8 @@ namespace SmartMeter_Amr_Demo.Tests
             Assert.Equal(0x20, parser.CheckData(ParseData.HexStrToBytes(HeatFrame)));
             Assert.Equal(0x10, parser.CheckData(ParseData.HexStrToBytes(WaterFrame.Substring(4))));
             Assert.Equal(1, parser.CheckData(ParseData.HexStrToBytes("0102030405060708090A0B0C0D0E0F10111213141516")));
+            Assert.Equal(1, parser.CheckData(ParseData.HexStrToBytes("FEFE68201234567800000001039012AB")));
+            Assert.Equal(1, parser.CheckData(ParseData.HexStrToBytes("6899")));
 
             byte[] heat = ParseData.HexStrToBytes(HeatFrame);
             Assert.Equal("12345678", parser.GetMeter(heat));
@@ -87,7 +91,7 @@ namespace SmartMeter_Amr_Demo.Tests
             row.Addr = "12345678";
             row.Addr = "12345678";
             Assert.Equal(1, count);
-            Assert.Equal("_Addr", name);
+            Assert.Equal("Addr", name);
         }
     }
 }
