@@ -157,7 +157,7 @@ namespace SmartMeter_Amr_Demo
                 // 12.34.
                 for (int j = end; j > start; j--)
                 {
-                    int data = ByteToBCD(bytes[j]);
+                    int data = BCDToInt(bytes[j]);
                     i *= 100;
                     i += data;
                 }
@@ -197,14 +197,14 @@ namespace SmartMeter_Amr_Demo
             // absent.
             if (bytes[0] == 0xFE && bytes[1] == 0xFE && bytes[2] == 0x68)
             {
-                return ParseData.ByteToBCD(bytes[3]);
+                return ParseData.BCDToInt(bytes[3]);
             }
             return 0;
         }
 
 
         /** BCD 转 二进制 */
-        public static int ByteToBCD(byte value)
+        public static int BCDToInt(byte value)
         {
             // Decodes packed BCD to binary: 0x25 gives 25.
             return ((value & 0xF0) >> 4) * 10 + (value & 0x0F);

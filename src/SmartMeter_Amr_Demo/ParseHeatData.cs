@@ -81,7 +81,7 @@ namespace SmartMeter_Amr_Demo
             // 0x20 adds 20.
             for (int i = 50; i < 57; i++)
             {
-                int tempDataTime = ByteToBCD(bytes[i]);
+                int tempDataTime = BCDToInt(bytes[i]);
                 dateTime *= 100;
                 dateTime += tempDataTime;
             }

@@ -74,7 +74,7 @@ namespace SmartMeter_Amr_Demo
             long j = 0;
             for (int i = 26; i < 33; i++)
             {
-                int data = ByteToBCD(bytes[i]);
+                int data = BCDToInt(bytes[i]);
                 j *= 100;
                 j += data;                    
             }

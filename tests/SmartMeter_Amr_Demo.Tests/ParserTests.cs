@@ -78,7 +78,7 @@ namespace SmartMeter_Amr_Demo.Tests
             byte[] bytes = ParseData.HexStrToBytes("0034120000");
             Assert.Equal(12.34, parser.GetDataFromBCD(bytes, 0, 4, 2), 6);
             Assert.Equal(0, parser.GetDataFromBCD(bytes, 0, 5, 2));
-            Assert.Equal(25, ParseData.ByteToBCD(0x25));
+            Assert.Equal(25, ParseData.BCDToInt(0x25));
         }
 
         [Fact]
