@@ -45,7 +45,7 @@ namespace SmartMeter_Amr_Demo
 
             for (int i = 4; i < 8; i++)
             {
-                int data = bytes[i] & 0xFF;
+                int data = bytes[i];
                 // A nibble above 9 is not a decimal digit, so the whole number is rejected with
                 // null.
                 if(data >= 0xA0 || (data & 0x0F) > 9)
@@ -70,8 +70,7 @@ namespace SmartMeter_Amr_Demo
             StringBuilder builder = new StringBuilder();
             while (i < bytes.Length && bytes[i] != 0x16)
             {
-                int data = bytes[i] & 0xFF;
-                string hex = Convert.ToString(data, 16);
+                string hex = Convert.ToString(bytes[i], 16);
                 if (hex.Length < 2)
                 {
                     builder.Append(0);
@@ -135,7 +134,7 @@ namespace SmartMeter_Amr_Demo
                 if (bytes[0] == 0xFE && bytes[1] == 0xFE && bytes[2] == 0x68)
                 {
                     // Raw byte, unlike GetCategory, which reads it as BCD.
-                    return bytes[3] & 0xFF ;
+                    return bytes[3];
                 }
             }
             return 1;
@@ -157,9 +156,8 @@ namespace SmartMeter_Amr_Demo
                 // 12.34.
                 for (int j = end; j > start; j--)
                 {
-                    int data = BCDToInt(bytes[j]);
                     i *= 100;
-                    i += data;
+                    i += BCDToInt(bytes[j]);
                 }
                 return i / Math.Pow(10, pow);
             }
@@ -178,9 +176,8 @@ namespace SmartMeter_Amr_Demo
                     // by 100.
                     for (int j = end; j > start; j--)
                     {
-                        int data = bytes[j] & 0xFF;
                         i *= 100;
-                        i += Convert.ToInt32(Convert.ToByte(data));
+                        i += bytes[j];
                     }
                     return i / Math.Pow(10, pow);
                 
@@ -197,7 +194,7 @@ namespace SmartMeter_Amr_Demo
             // absent.
             if (bytes[0] == 0xFE && bytes[1] == 0xFE && bytes[2] == 0x68)
             {
-                return ParseData.BCDToInt(bytes[3]);
+                return BCDToInt(bytes[3]);
             }
             return 0;
         }
@@ -235,8 +232,7 @@ namespace SmartMeter_Amr_Demo
             }
             for (int i = 0; i < src.Length; i++)
             {
-                int v = src[i] & 0xFF;
-                String hv = Convert.ToString(v, 16);
+                String hv = Convert.ToString(src[i], 16);
                 if (hv.Length < 2)
                 {
                     stringBuilder.Append(0);
@@ -277,7 +273,7 @@ namespace SmartMeter_Amr_Demo
                 }
             }
             d[length] = (byte)(mod);
-            d[length + 1] = (byte)(0x16);
+            d[length + 1] = 0x16;
             return d;
         }
 
@@ -305,7 +301,7 @@ namespace SmartMeter_Amr_Demo
                 }
             }
             d[length] = (byte)(mod);
-            d[length + 1] = (byte)(0x16);
+            d[length + 1] = 0x16;
             return d;
         }
 

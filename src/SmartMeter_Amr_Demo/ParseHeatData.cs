@@ -81,9 +81,8 @@ namespace SmartMeter_Amr_Demo
             // 0x20 adds 20.
             for (int i = 50; i < 57; i++)
             {
-                int tempDataTime = BCDToInt(bytes[i]);
                 dateTime *= 100;
-                dateTime += tempDataTime;
+                dateTime += BCDToInt(bytes[i]);
             }
             return dateTime;
         }

@@ -74,9 +74,8 @@ namespace SmartMeter_Amr_Demo
             long j = 0;
             for (int i = 26; i < 33; i++)
             {
-                int data = BCDToInt(bytes[i]);
                 j *= 100;
-                j += data;                    
+                j += BCDToInt(bytes[i]);
             }
             return j;
         }
