@@ -150,16 +150,16 @@ namespace SmartMeter_Amr_Demo
         {
             try
             {
-                double i = 0;
+                double value = 0;
                 // start is exclusive, end is inclusive, and the byte at end is most significant.
                 // With start 15, end 19, bytes 16 to 19 = 34 12 00 00 and pow 2, the result is
                 // 12.34.
                 for (int j = end; j > start; j--)
                 {
-                    i *= 100;
-                    i += BCDToInt(bytes[j]);
+                    value *= 100;
+                    value += BCDToInt(bytes[j]);
                 }
-                return i / Math.Pow(10, pow);
+                return value / Math.Pow(10, pow);
             }
             catch (Exception){
             }
@@ -171,15 +171,15 @@ namespace SmartMeter_Amr_Demo
         {
             try
             {
-                    double i = 0;
+                    double value = 0;
                     // Same range rules as GetDataFromBCD, but each byte's binary value is weighted
                     // by 100.
                     for (int j = end; j > start; j--)
                     {
-                        i *= 100;
-                        i += bytes[j];
+                        value *= 100;
+                        value += bytes[j];
                     }
-                    return i / Math.Pow(10, pow);
+                    return value / Math.Pow(10, pow);
                 
             }
             catch (Exception)

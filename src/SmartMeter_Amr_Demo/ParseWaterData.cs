@@ -71,13 +71,13 @@ namespace SmartMeter_Amr_Demo
         /// </summary>
         public long GetDateTime(byte[] bytes)
         {
-            long j = 0;
+            long dateTime = 0;
             for (int i = 26; i < 33; i++)
             {
-                j *= 100;
-                j += BCDToInt(bytes[i]);
+                dateTime *= 100;
+                dateTime += BCDToInt(bytes[i]);
             }
-            return j;
+            return dateTime;
         }
     }
 }
