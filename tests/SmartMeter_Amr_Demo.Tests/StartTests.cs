@@ -62,7 +62,7 @@ namespace SmartMeter_Amr_Demo.Tests
                 {
                     process.StandardInput.WriteLine("6820785634120000000103901F00");
                     byte[] command = new byte[16];
-                    Task<int> read = Task.Run(delegate() { int count = 0; while (count < 16) { count += meter.Read(command, count, 16 - count); } return count; });
+                    Task<int> read = Task.Run(delegate() { int count = 0; while (count < command.Length) { count += meter.Read(command, count, command.Length - count); } return count; });
                     Assert.True(read.Wait(Wait));
                     Assert.Equal("6820785634120000000103901F00E716", ParseData.BytesToHexStr(command));
 
