@@ -12,7 +12,7 @@ namespace SmartMeter_Amr_Demo
         /// </summary>
         private static ParseHeatData parseHeatDataInstance = null;
 
-        public static IParseData GetInstance()
+        public new static IParseData GetInstance()
         {
             if (parseHeatDataInstance == null)
             {
@@ -26,7 +26,7 @@ namespace SmartMeter_Amr_Demo
         /// </summary>
         /// <param name="bytes"></param>
         /// <returns>0校验正确，1校验错误，2寻表回复</returns>
-        public int CheckData(byte[] bytes)
+        public new int CheckData(byte[] bytes)
         {
             // Tested first and needs only four bytes, so a short search reply is recognised before
             // any index up to 60 is read.
@@ -54,7 +54,7 @@ namespace SmartMeter_Amr_Demo
             return 1;
         }
 
-        public string GetJSON(byte[] bytes, string options)
+        public new string GetJSON(byte[] bytes, string options)
         {
             // The template uses square brackets where braces belong, because string.Format
             // reserves braces; any bracket inside a value is swapped too.
