@@ -29,7 +29,7 @@ namespace SmartMeter_Amr_Demo.Tests
                 }
                 Thread.Sleep(50);
             }
-            Assert.True(false, text);
+            Assert.Fail(text);
         }
 
         [Fact]
